@@ -21,15 +21,9 @@ public class EdButtonLock : MonoBehaviour
     {
         bool isCleared = false;
 
-        // 1. SaveDataManager が存在する場合の確認
-        if (SaveDataManager.Instance != null)
+        if (SaveManager.instance != null)
         {
-            // SaveDataManager takes precedence. SaveManager is read only when it is absent.
-            isCleared = SaveDataManager.Instance.IsStageCleared(targetStageNumber);
-        }
-        else if (SaveManager.instance != null)
-        {
-            // 2. SaveManager から直接読み取る場合
+            // SaveManager から直接読み取る
             int index = targetStageNumber - 1;
             // Stage numbers are 1-based, so stage 18 reads allStages[17].
             if (index >= 0 && index < SaveManager.instance.allStages.Count)

@@ -12,7 +12,12 @@ public class FreestyleButton : MonoBehaviour
     [Tooltip("動画のスタート位置を選択するDropdown")]
     public TMP_Dropdown videoStartDropdown; // ドロップダウンUI
 
+    [Tooltip("再生中のキーを強調する色")]
+    public Color selectedColor = new Color(0.0f, 0.5f, 1.0f, 1.0f);
+
     private FreeStyleManager manager; // MGR参照
+    private Image buttonImage;
+    private Color originalColor = Color.white;
 
     public void Setup(FreeStyleManager mgr, KeyCode assignedKey, Sprite thumbnail, int videoCount = 0, int initialVideoIndex = 0)
     {
@@ -98,7 +103,17 @@ public class FreestyleButton : MonoBehaviour
         return 0;
     }
 
+    /// <summary>
+    /// 再生中のキーのボタンを強調色にし、false で元の色に戻す
+    /// </summary>
     public void SetSelectedState(bool isSelected)
     {
+        if (buttonImage == null)
+        {
+            buttonImage = GetComponent<Image>();
+            if (buttonImage == null) return;
+            originalColor = buttonImage.color;
+        }
+        buttonImage.color = isSelected ? selectedColor : originalColor;
     }
 }

@@ -287,7 +287,7 @@ public class GameManager : MonoBehaviour
 
         // Elapsed time comes from the audio DSP clock rather than frame time, so note positions
         // follow the scheduled music start. It is negative until the scheduled start is reached.
-        songPosition = (float)(AudioSettings.dspTime - dspStartTime);
+        songPosition = (float)(UnityEngine.AudioSettings.dspTime - dspStartTime);
         songPositionInBeats = songPosition / secPerBeat;
 
         // The result is shown only after the clip length has passed, playback has stopped, and no
@@ -353,7 +353,7 @@ public class GameManager : MonoBehaviour
 
         // dspStartTime is set to the same instant the clip is scheduled for, so Update's
         // songPosition reads 0 when the music actually begins.
-        dspStartTime = AudioSettings.dspTime + totalDelay;
+        dspStartTime = UnityEngine.AudioSettings.dspTime + totalDelay;
         bgmAudioSource.PlayScheduled(dspStartTime);
         isMusicStarted = true;
         yield return null;

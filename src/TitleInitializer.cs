@@ -21,8 +21,8 @@ public class TitleInitializer : MonoBehaviour
 
         foreach (var go in roots)
         {
-            bool isEssential = go.GetComponent<SaveDataManager>() != null
-                            || go.GetComponent<SimpleBGMManager>() != null;
+            bool isEssential = go.GetComponent<SaveManager>() != null
+                            || go.GetComponent<BGMPlayer>() != null;
 
             // The save and BGM managers survive; the temporary object is destroyed separately
             // afterwards.
