@@ -9,6 +9,7 @@ public static class Program
     public static void RegisterScenes()
     {
         MenuScenes.Register();
+        StageScene.Register();
     }
 
     public static int Main(string[] args)
