@@ -10,6 +10,7 @@ public static class Program
     {
         MenuScenes.Register();
         StageScene.Register();
+        FreeStyleScene.Register();
     }
 
     public static int Main(string[] args)
