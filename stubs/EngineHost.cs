@@ -39,6 +39,8 @@ namespace UnityEngine
         /// <summary>Empties the world: no scenes, no time passed, no keys, saved prefs read anew.</summary>
         public static void Reset()
         {
+            if (activeScene != null)
+                foreach (var root in Roots()) DestroyNow(root);
             activeScene = new SceneData("");
             persistentScene = new SceneData("DontDestroyOnLoad");
             pendingLoad = null;
