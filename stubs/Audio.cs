@@ -72,8 +72,6 @@ namespace UnityEngine.Audio
             Console.WriteLine($"[audio] {this.name}: {name} = {value:0.00} dB");
             return true;
         }
-
-        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
     }
 
     public class AudioMixerGroup : Object

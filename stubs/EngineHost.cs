@@ -233,13 +233,7 @@ namespace UnityEngine
 
         internal static void Destroy(Object obj)
         {
-            if (obj is GameObject go) { if (!destroyQueue.Contains(go)) destroyQueue.Add(go); }
-            else if (obj is Component c && !(c is Transform))
-            {
-                if (c is Behaviour b) { Sleep(b); StopCoroutines(b); }
-                c.gameObject.components.Remove(c);
-                c.destroyed = true;
-            }
+            if (obj is GameObject go && !destroyQueue.Contains(go)) destroyQueue.Add(go);
         }
 
         static void DestroyNow(GameObject go)
