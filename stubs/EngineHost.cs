@@ -145,15 +145,8 @@ namespace UnityEngine
         static List<MonoBehaviour> Behaviours()
         {
             var list = new List<MonoBehaviour>();
-            foreach (var root in Roots()) CollectBehaviours(root.transform, list);
+            foreach (var root in Roots()) root.transform.GetComponentsInChildren(false, list);
             return list;
-        }
-
-        static void CollectBehaviours(Transform t, List<MonoBehaviour> list)
-        {
-            if (!t.gameObject.activeInHierarchy) return;
-            foreach (var c in t.gameObject.components) if (c is MonoBehaviour m) list.Add(m);
-            foreach (Transform child in t) CollectBehaviours(child, list);
         }
 
         internal static bool IsLive(GameObject go) => !building && !go.destroyed && go.Root().sceneData != null;
@@ -240,11 +233,9 @@ namespace UnityEngine
         {
             if (go.destroyed) return;
             if (go.activeInHierarchy && IsLive(go)) Deactivate(go);
-            var all = new List<Behaviour>();
-            go.transform.GetComponentsInChildren(true, all);
-            foreach (var b in all) if (b.awoken) Call(b, "OnDestroy");
             var parts = new List<Component>();
             go.transform.GetComponentsInChildren(true, parts);
+            foreach (var p in parts) if (p is Behaviour b && b.awoken) Call(b, "OnDestroy");
             foreach (var p in parts) { p.destroyed = true; p.gameObject.destroyed = true; }
             if (go.transform.parentTransform != null) go.transform.parentTransform.children.Remove(go.transform);
             else go.sceneData?.roots.Remove(go);
