@@ -558,6 +558,8 @@ public class GameManager : MonoBehaviour
             // before the cut-in starts.
             totalScore += chargeMaxBonusScore;
             ResetGaugesForMovie();
+            ChargeMaxEffectController chargeMaxEffect = FindObjectOfType<ChargeMaxEffectController>();
+            if (chargeMaxEffect != null) chargeMaxEffect.PlayEffect();
             PlayRewardCutIn();
         }
     }

@@ -83,7 +83,10 @@ public class StageTests
         play.Do("set AutoToggle on", "wait 33.4");
         Assert.False(play.Shown("CutInCanvas"));
         Assert.Equal(90f, play.Get<Slider>("ChargeSlider").value);
-        play.Do("wait 1");
+        play.Do("wait 0.35");                            // autoplay fills the charge just before 33.7 s
+        Assert.Contains("[audio] ChargeMaxSE1: play ChargeMax1", play.Log);
+        Assert.Equal("ChargeMax1_01", play.Sprite("ChargeMaxEffect1").name);
+        play.Do("wait 0.6");
         Assert.True(play.Shown("CutInCanvas"));
         Assert.Contains("[video] CutInVideo: play Reward1", play.Log);
         Assert.Contains("[audio] VoiceSource: play RewardVoice1", play.Log);
@@ -107,10 +110,12 @@ public class StageTests
         Assert.Equal(10f, play.Get<Slider>("ChargeSlider").value);
 
         gm.tensionIncreaseAmount = 100f;
-        gm.chargeIncreaseAmount = 100f;
+        gm.chargeIncreaseAmount = 50f;                   // two hits a fill, so each effect set ends before the next
         play.Do("wait 52");
         Assert.Equal(3, play.Count("[video] CutInVideo: play"));
         Assert.Contains("Reward3", play.Log);
+        var sets = System.Text.RegularExpressions.Regex.Matches(play.Log, @"play ChargeMax(\d)");
+        Assert.Equal("123", string.Concat(System.Linq.Enumerable.Select(sets, m => m.Groups[1].Value)));
         int score = int.Parse(play.Text("ResultScoreText").Replace(",", ""));
         Assert.InRange(score, 300000, 400000);  // the max bonus three times, no more
     }
