@@ -16,8 +16,6 @@ public static class Commands
 {
     public const string Help = "commands: wait SECONDS | press KEY | click NAME | set NAME VALUE | drag FROM TO | call NAME METHOD [ARG] | add TYPE | load SCENE | show | quit";
 
-    static float FrameTime => Application.targetFrameRate > 0 ? 1f / Application.targetFrameRate : 1f / 60f;
-
     public static void Run(string line)
     {
         string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -29,7 +27,7 @@ public static class Commands
             {
                 case "wait":
                     if (!float.TryParse(arg(1), NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds) || seconds < 0f) { Say($"wait: '{arg(1)}' is not a number of seconds"); break; }
-                    for (float t = FrameTime; t < seconds && !EngineHost.QuitRequested; t += FrameTime) EngineHost.Frame();
+                    for (float t = EngineHost.FrameTime; t < seconds && !EngineHost.QuitRequested; t += EngineHost.FrameTime) EngineHost.Frame();
                     break;
                 case "press":
                     if (Enum.TryParse(arg(1), true, out KeyCode key) && !int.TryParse(arg(1), out _)) EngineHost.Press(key);

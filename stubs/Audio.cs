@@ -2,7 +2,6 @@
 // heard; the clocks are kept, and each sound that starts prints one line such as
 // "[audio] GameManager: play Stage1Song".
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -63,12 +62,10 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         public AudioMixer(string name) { this.name = name; }
 
         public bool SetFloat(string name, float value)
         {
-            parameters[name] = value;
             Console.WriteLine($"[audio] {this.name}: {name} = {value:0.00} dB");
             return true;
         }

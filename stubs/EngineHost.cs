@@ -94,12 +94,15 @@ namespace UnityEngine
             else Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings.");
         }
 
+        /// <summary>The length of one frame: 1 / Application.targetFrameRate, or 1/60 s when it is unset.</summary>
+        public static float FrameTime => Application.targetFrameRate > 0 ? 1f / Application.targetFrameRate : 1f / 60f;
+
         /// <summary>Runs one frame: a pending scene load, Start, Update, coroutines, Invoke, the video clocks, then Destroy.</summary>
         public static void Frame()
         {
             if (pendingLoad != null) Load();
             frame++;
-            float dt = Application.targetFrameRate > 0 ? 1f / Application.targetFrameRate : 1f / 60f;
+            float dt = FrameTime;
             realTime += dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
@@ -253,9 +256,8 @@ namespace UnityEngine
         {
             foreach (var root in Roots())
             {
-                var found = new List<T>();
-                root.transform.GetComponentsInChildren(false, found);
-                if (found.Count > 0) return found[0];
+                var found = root.transform.GetComponentInChildren<T>();
+                if (found != null) return found;
             }
             return null;
         }
