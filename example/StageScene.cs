@@ -122,10 +122,10 @@ public static class StageScene
         gm.buttonClickClipMax = Build.Sound("Click_Max", 0.1f);
 
         var cutIn = Build.Canvas("CutInCanvas", canvas).gameObject;
-        var cutInVideo = Build.Image("CutInVideo", cutIn.transform, null, 0f, 0f, 1920f, 1080f).gameObject;
+        var cutInScreen = Build.Image("CutInScreen", cutIn.transform, null, 0f, 0f, 1920f, 1080f).gameObject;
         gm.cutInCanvas = cutIn;
-        gm.cutInVideoRawImage = cutInVideo.AddComponent<RawImage>();
-        gm.cutInVideoPlayer = cutInVideo.AddComponent<VideoPlayer>();
+        gm.cutInVideoRawImage = cutInScreen.AddComponent<RawImage>();
+        gm.cutInVideoPlayer = Build.Add<VideoPlayer>("CutInVideo");
         gm.cutInVideoPlayer.targetTexture = new RenderTexture("CutInTexture");
         gm.cutInVideoRawImage.texture = gm.cutInVideoPlayer.targetTexture;
         var voice = Build.Source("VoiceSource", gm.transform);

@@ -22,19 +22,20 @@ public class AudioSettings : MonoBehaviour
     {
         // Converts the 0–1 slider value to decibels: 1 gives 0 dB, 0.5 about -6 dB, 0.1 gives -20
         // dB.
-        audioMixer.SetFloat("BGMVolume", Mathf.Log10(value) * 20);
+        // 0 is held at 0.0001 (-80 dB), since the log of 0 is not a volume.
+        audioMixer.SetFloat("BGMVolume", Mathf.Log10(Mathf.Max(value, 0.0001f)) * 20);
     }
 
     // 効果音の音量を設定
     public void SetSEVolume(float value)
     {
         // "SEVolume" must match a parameter exposed on the mixer.
-        audioMixer.SetFloat("SEVolume", Mathf.Log10(value) * 20);
+        audioMixer.SetFloat("SEVolume", Mathf.Log10(Mathf.Max(value, 0.0001f)) * 20);
     }
 
     // ボイスの音量を設定
     public void SetVoiceVolume(float value)
     {
-        audioMixer.SetFloat("VoiceVolume", Mathf.Log10(value) * 20);
+        audioMixer.SetFloat("VoiceVolume", Mathf.Log10(Mathf.Max(value, 0.0001f)) * 20);
     }
 }

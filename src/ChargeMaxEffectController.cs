@@ -58,6 +58,7 @@ public class ChargeMaxEffectController : MonoBehaviour
             if (currentSet == null)
             {
                 Debug.LogWarning("⚠️ 有効なエフェクトセットが存在しません。");
+                isPlaying = false;
                 yield break;
             }
 

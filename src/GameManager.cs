@@ -195,14 +195,16 @@ public class GameManager : MonoBehaviour
             cutInVideoPlayer.audioOutputMode = VideoAudioOutputMode.None; // 音声は別途再生するので動画の音声はOFF
             cutInVideoPlayer.isLooping = false;
 
-            // 全パターンの動画を事前にプリロード（遅延軽減）
+            // 最初に流れる動画を事前にプリロード（遅延軽減）
             foreach (var pattern in rewardPatterns)
             {
                 if (pattern != null && pattern.videoClip != null)
                 {
-                    // Prepare is called once per pattern that has a clip, while no clip is
-                    // assigned yet. The sequence prepares again if the player is not prepared.
+                    // The player holds one clip, so the first pattern that has a clip is prepared.
+                    // The sequence prepares again if the player is not prepared.
+                    cutInVideoPlayer.clip = pattern.videoClip;
                     cutInVideoPlayer.Prepare();
+                    break;
                 }
             }
         }

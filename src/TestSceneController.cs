@@ -63,6 +63,8 @@ public class TestSceneController : MonoBehaviour
             loopAudioSource.loop = true;
         }
 
+        if (gameManager == null) return;
+
         UpdateWaitingAnim();
         UpdateTensionSE();
     }

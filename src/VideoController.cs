@@ -94,6 +94,8 @@ public class VideoController : MonoBehaviour
 
         // クリップをセットして、裏側で先読み処理（Prepare）を始める
         videoPlayer.clip = clip;
+        // 非アクティブなVideoPlayerはPrepareできないため、先にオブジェクトを有効にする
+        videoPlayer.gameObject.SetActive(true);
         // Play is deferred to the prepared callback so the first frames do not stutter while
         // loading.
         videoPlayer.Prepare();

@@ -1,6 +1,7 @@
 // A plain stand-in for the Unity engine that lets the game's scripts run here: video. Nothing is
 // shown; the clocks are kept (Prepare is done the next frame, a clip ends when its length has
-// passed), and each clip that starts prints one line such as "[video] VideoPlayer: play OP".
+// passed, Stop releases the prepared clip, and a player whose object is inactive neither prepares
+// nor plays), and each clip that starts prints one line such as "[video] VideoPlayer: play OP".
 using System;
 
 namespace UnityEngine.Video
@@ -52,14 +53,14 @@ namespace UnityEngine.Video
 
         public void Prepare()
         {
-            if (currentClip == null || isPrepared) return;
+            if (currentClip == null || isPrepared || !gameObject.activeInHierarchy) return;
             preparedAtFrame = EngineHost.frame;
             Track();
         }
 
         public void Play()
         {
-            if (currentClip == null) return;
+            if (currentClip == null || !gameObject.activeInHierarchy) return;
             isPrepared = true;
             isPlaying = true;
             startedAt = EngineHost.realTime - pausedTime;
@@ -69,7 +70,7 @@ namespace UnityEngine.Video
 
         public void Stop()
         {
-            isPlaying = false;
+            isPlaying = isPrepared = false;
             pausedTime = 0;
         }
 

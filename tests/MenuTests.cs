@@ -41,6 +41,9 @@ public class MenuTests
         play.Do("click EDButton", "wait 60");
         Assert.Contains("[video] VideoScreen: play ED", play.Log);
         Assert.False(play.Shown("Menu"));
+        play.Do("wait 61", "click OPButton", "wait 1");
+        Assert.Equal(2, play.Count("[video] VideoScreen: play OP"));
+        Assert.True(play.Shown("VideoScreen"));
     }
 
     [Fact]
@@ -188,6 +191,8 @@ public class MenuTests
         Assert.Contains("[audio] MainMixer: BGMVolume = -6.02 dB", play.Log);
         Assert.Contains("[audio] MainMixer: SEVolume = -20.00 dB", play.Log);
         Assert.Contains("[audio] MainMixer: VoiceVolume = -40.00 dB", play.Log);
+        play.Do("call AudioSettings SetBGMVolume 0");
+        Assert.Contains("[audio] MainMixer: BGMVolume = -80.00 dB", play.Log);
 
         var options = play.Get<Dropdown>("TrackDropdown").options;
         Assert.Equal("BGM_Encore", options[2].text);
