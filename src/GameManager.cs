@@ -302,7 +302,7 @@ public class GameManager : MonoBehaviour
 
         // Each row spans 8 beats. At 120 bpm that is 4 seconds. Beat 17.5 gives row floor(17.5/8)
         // = 2. While songPosition is negative, the row is -1 and never exceeds lastRowProcessed.
-        int currentRow = Mathf.FloorToInt(songPositionInBeats / (float)BEATS_PER_ROW);
+        int currentRow = Mathf.FloorToInt(songPositionInBeats / BEATS_PER_ROW);
         if (currentRow > lastRowProcessed)
         {
             // Row 0 is only recorded, not looped. From row 1 on, notes the player left unjudged in
@@ -334,7 +334,7 @@ public class GameManager : MonoBehaviour
         {
             // The judge line sweeps the row's width once per row. For example, 10 beats gives 10 %
             // 8 = 2, and 2 / 8 = 0.25 of the width.
-            float relativeX = (songPositionInBeats % (float)BEATS_PER_ROW) / (float)BEATS_PER_ROW * activeRowArea.rect.width;
+            float relativeX = (songPositionInBeats % BEATS_PER_ROW) / BEATS_PER_ROW * activeRowArea.rect.width;
             judgeLine.anchoredPosition = new Vector2(relativeX, judgeLine.anchoredPosition.y);
 
             if (judgeText)
@@ -702,14 +702,14 @@ public class GameManager : MonoBehaviour
             t += Time.deltaTime;
             // The score counts up from 0 over 3 seconds, then shows the exact value so rounding
             // from Lerp does not stay on screen.
-            resultScoreText.text = ((int)Mathf.Lerp(0, (float)totalScore, t / 3.0f)).ToString("N0");
+            resultScoreText.text = ((int)Mathf.Lerp(0, totalScore, t / 3.0f)).ToString("N0");
             yield return null;
         }
         resultScoreText.text = totalScore.ToString("N0");
 
         // Accuracy is perfect hits over all judged notes. It is 0 when no note was judged, which
         // yields rank D.
-        float acc = (totalNotesCount > 0) ? ((float)perfectCount / (float)totalNotesCount) * 100f : 0f;
+        float acc = (totalNotesCount > 0) ? ((float)perfectCount / totalNotesCount) * 100f : 0f;
         string finalRankStr = CalculateRankString();
 
         resultRankText.text = finalRankStr;
@@ -723,7 +723,7 @@ public class GameManager : MonoBehaviour
 
     string CalculateRankString()
     {
-        float acc = (totalNotesCount > 0) ? ((float)perfectCount / (float)totalNotesCount) * 100f : 0f;
+        float acc = (totalNotesCount > 0) ? ((float)perfectCount / totalNotesCount) * 100f : 0f;
         // The checks run from the highest threshold down, so the first one met gives the rank. At
         // 85% with the default thresholds, the rank is A.
         if (acc >= rankS) return "S";
