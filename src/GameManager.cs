@@ -779,8 +779,8 @@ public class GameManager : MonoBehaviour
         Time.timeScale = 1f;
         // This adds back the 1 removed when the index was parsed, so Stage3Scene leads to
         // Stage3WaitingRoom.
-        int nextStageNumber = currentStageIndex + 1;
-        SceneManager.LoadScene("Stage" + nextStageNumber + "WaitingRoom");
+        int stageNumber = currentStageIndex + 1;
+        SceneManager.LoadScene("Stage" + stageNumber + "WaitingRoom");
     }
 
     // ★ メモリ解放メソッド（シーン移動時にVideoPlayerを確実に停止させる）★
@@ -850,14 +850,14 @@ public class GameManager : MonoBehaviour
         judgeText.gameObject.SetActive(false);
     }
 
-    bool CheckKeyMatch(KeyCode key, string n)
+    bool CheckKeyMatch(KeyCode key, string noteName)
     {
         // Space matches notes named with Space and also any note whose name lacks Note_.
-        if (key == KeyCode.Space) return n.Contains("Space") || !n.Contains("Note_");
-        if (key == KeyCode.UpArrow) return n.Contains("Up");
-        if (key == KeyCode.DownArrow) return n.Contains("Down");
-        if (key == KeyCode.LeftArrow) return n.Contains("Left");
-        if (key == KeyCode.RightArrow) return n.Contains("Right");
+        if (key == KeyCode.Space) return noteName.Contains("Space") || !noteName.Contains("Note_");
+        if (key == KeyCode.UpArrow) return noteName.Contains("Up");
+        if (key == KeyCode.DownArrow) return noteName.Contains("Down");
+        if (key == KeyCode.LeftArrow) return noteName.Contains("Left");
+        if (key == KeyCode.RightArrow) return noteName.Contains("Right");
         return false;
     }
 }
