@@ -300,7 +300,7 @@ public class FreeStyleManager : MonoBehaviour
         // Stopping first also clears the current animation and the button colour, so only one
         // sequence coroutine runs at a time.
         StopSequence(); // 重複再生防止
-        setPlaySequenceButtonState(true);
+        SetPlaySequenceButtonState(true);
         sequenceCoroutine = StartCoroutine(SequenceRoutine());
     }
 
@@ -314,14 +314,14 @@ public class FreeStyleManager : MonoBehaviour
             StopCoroutine(sequenceCoroutine);
             sequenceCoroutine = null;
         }
-        setPlaySequenceButtonState(false);
+        SetPlaySequenceButtonState(false);
         StopCurrentAnimation();
     }
 
     /// <summary>
     /// Play Sequenceボタンの強調色を制御します。引数 true で強調、false で元に戻します。
     /// </summary>
-    private void setPlaySequenceButtonState(bool isPlaying)
+    private void SetPlaySequenceButtonState(bool isPlaying)
     {
         if (playSequenceButtonImage != null)
         {
@@ -359,11 +359,10 @@ public class FreeStyleManager : MonoBehaviour
                             TriggerAnimationAndSound(item, slot.GetVideoStartIndex());
 
                             // スロットごとに設定された持続時間待機
-                            float dur = slot.GetDuration();
                             // The wait uses the slot's own duration, so a slot's clip is cut off
                             // at that time whether or not it has finished. A slot whose key no
                             // longer resolves is skipped without any wait.
-                            yield return new WaitForSeconds(dur);
+                            yield return new WaitForSeconds(slot.GetDuration());
                         }
                     }
                 }
@@ -374,7 +373,7 @@ public class FreeStyleManager : MonoBehaviour
         yield return null;
         // Reached only after a full pass finds no resolvable slot. The button colour is restored
         // here because StopSequence is not called on this path.
-        setPlaySequenceButtonState(false);
+        SetPlaySequenceButtonState(false);
     }
 
     /// <summary>
@@ -413,11 +412,11 @@ public class FreeStyleManager : MonoBehaviour
     public void LoadSequence()
     {
         int slotId = sequenceSlotDropdown != null ? sequenceSlotDropdown.value : 0;
-        string key_slot = "SavedSequenceSlot_" + slotId;
+        string slotKey = "SavedSequenceSlot_" + slotId;
 
         // If the slot has never been saved, the current sequence is left unchanged.
-        if (!PlayerPrefs.HasKey(key_slot)) return;
-        string json = PlayerPrefs.GetString(key_slot);
+        if (!PlayerPrefs.HasKey(slotKey)) return;
+        string json = PlayerPrefs.GetString(slotKey);
         
         SequenceSlotSaveData saveData = JsonUtility.FromJson<SequenceSlotSaveData>(json);
         if (saveData == null || saveData.items == null) return;
@@ -434,14 +433,14 @@ public class FreeStyleManager : MonoBehaviour
                 // and difficulty, but with no thumbnail and a clip count of 0.
                 KeyAnimationItem item = cat?.keyItems.Find(x => x.key == itemData.key);
                 
-                int cCount = item != null && item.videoItems != null ? item.videoItems.Count : 0;
+                int clipCount = item != null && item.videoItems != null ? item.videoItems.Count : 0;
                 Sprite thumb = item != null ? item.thumbnailSprite : null;
                 if (thumb == null && item?.animationFrames != null && item.animationFrames.Length > 0)
                 {
                     thumb = item.animationFrames[0];
                 }
 
-                sequencerSlots[i].SetData(thumb, itemData.key, itemData.difficultyIndex, cCount, itemData.videoStartIndex);
+                sequencerSlots[i].SetData(thumb, itemData.key, itemData.difficultyIndex, clipCount, itemData.videoStartIndex);
                 sequencerSlots[i].SetDuration(itemData.duration);
             }
             else
@@ -495,8 +494,8 @@ public class FreeStyleManager : MonoBehaviour
                     KeyAnimationItem matchingNewItem = newCat.keyItems.Find(x => x.key == previousActiveKey);
                     if (matchingNewItem != null)
                     {
-                        int sIdx = matchingNewItem.linkedUiButton != null ? matchingNewItem.linkedUiButton.GetSelectedVideoIndex() : matchingNewItem.selectedVideoIndex;
-                        TriggerAnimationAndSound(matchingNewItem, sIdx);
+                        int startIndex = matchingNewItem.linkedUiButton != null ? matchingNewItem.linkedUiButton.GetSelectedVideoIndex() : matchingNewItem.selectedVideoIndex;
+                        TriggerAnimationAndSound(matchingNewItem, startIndex);
                     }
                 }
             }
