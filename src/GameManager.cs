@@ -582,7 +582,7 @@ public class GameManager : MonoBehaviour
         StartCoroutine(PlayVideoCutInSequence(rewardPatterns[movieCount++]));
     }
 
-    // ★ 動画カットインと音声再生のシーケンス（カクつき軽減・音ズレ防止版） ★
+    // ★ 動画カットインと音声再生のシーケンス（カクつき軽減・音ズレ防止） ★
     IEnumerator PlayVideoCutInSequence(CutInPattern pattern)
     {
         // While this flag is set, Update holds back the result screen even after the music has

@@ -36,7 +36,7 @@ public class StageSelectMenu : MonoBehaviour
                 {
                     lockPanels[i].SetActive(!isUnlocked);
 
-                    // ★追加：ロック状態ならボタンも押せなくする（二重構造対応）
+                    // ロック状態ならボタンも押せなくする（二重構造対応）
                     Button btn = lockPanels[i].GetComponentInParent<Button>();
                     if (btn != null)
                     {
@@ -47,7 +47,7 @@ public class StageSelectMenu : MonoBehaviour
         }
     }
 
-    // ★追加：待機シーンへ直接遷移する（小クエスト ➚ ボタン用）
+    // 待機シーンへ直接遷移する（小クエスト ➚ ボタン用）
     public void GoToWaitingRoom(string sceneName)
     {
         if (!string.IsNullOrEmpty(sceneName))

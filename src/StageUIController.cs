@@ -110,7 +110,7 @@ public class StageUIController : MonoBehaviour
         }
     }
 
-    // ★追加：戻るステージの待機場所に移動する
+    // 戻るステージの待機場所に移動する
     private void GoToBackStage()
     {
         if (!string.IsNullOrEmpty(backWaitingSceneName))
